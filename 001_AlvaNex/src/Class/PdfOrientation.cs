@@ -1,0 +1,8 @@
+namespace AlvaNex.Class
+{
+	internal enum PdfOrientation
+	{
+		PORTRAIT,
+		LANDSCAPE
+	}
+}

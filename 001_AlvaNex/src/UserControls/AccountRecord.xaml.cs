@@ -1,0 +1,32 @@
+using AlvaNex.Class;
+using AlvaNex.Properties;
+using System.Windows.Controls;
+
+namespace AlvaNex.UserControls
+{
+    /// <summary>
+    /// Логика взаимодействия для AccountRecord.xaml
+    /// </summary>
+    public partial class AccountRecord : UserControl
+    {
+        private string data;
+        public string Title { get; set; }
+        public string Data
+        {
+            get => data;
+            set
+            {
+                data = value;
+                // Writes the label directly, so DataL must exist; setting Data before
+                // InitializeComponent would throw.
+                DataL.Content = value;
+            }
+        }
+
+        public AccountRecord()
+        {
+            InitializeComponent();
+            DataContext = this;
+        }
+    }
+}
