@@ -17,7 +17,7 @@ namespace AlvaNex
 		public App()
 		{
 			// The level is set first so the connector and every later Debug call use it.
-			Log.Level = (Settings.General.Logging ? LogLevel.ALL : LogLevel.NONE);
+			Log.Level = (Settings.General.Logging ? LogLevel.DEBUG : LogLevel.DISABLED);
 			VpnConnector.Instance.Logging(Log.Level);
 			Log.Debug("App.App() started");
 			// Relative paths then resolve against the executable's folder, not the folder it was
@@ -38,12 +38,13 @@ namespace AlvaNex
 				Log.Debug("Another copy is found in memory. Send message to copy.");
 				// 65535 is HWND_BROADCAST, so every top-level window gets the show request; flag 2
 				// skips hung windows and each waits at most 50 ms.
-				NativeMethods.SendMessageTimeout((IntPtr)65535, NativeMethods.WM_JALREVIO_SHOWME, IntPtr.Zero, IntPtr.Zero, 2u, 50u, out var _);
+				NativeMethods.SendMessageTimeout((IntPtr)65535, NativeMethods.WM_JALREVIO_SHOWME, IntPtr.Zero, IntPtr.Zero, 2, 50, out var _);
 				Log.Debug("Environment.Exit(0)");
 				Environment.Exit(0);
 				Log.Debug("After Environment.Exit(0)");
 				return;
 			}
+			Test.Init(e);
 			base.OnStartup(e);
 			// Windows without their own style then pick up the application's implicit Window
 			// style.

@@ -1,3 +1,4 @@
+using AlvaNex.Class;
 using Dalvavio.Core.Pipes;
 using QuaroBex.Classes;
 using Newtonsoft.Json;

@@ -1,5 +1,7 @@
 using AlvaNex.Class.API;
+using AlvaNex.Models;
 using AlvaNex.Models.JalreVioApi;
+using JalreVio = AlvaNex.Class.API.JalreVio;
 using Newtonsoft.Json;
 using System.Diagnostics;
 using System.Net.Http;
@@ -31,6 +33,19 @@ namespace AlvaNex.Class {
             }
         }
 
+
+        public async Task<LoginResponse> LoginAsync(string email, string password, string deviceId) {
+            RequestBuilder builder = CreateRequestBuilder(Method.POST, "v1/auth/login");
+            builder.Add("email", email);
+            builder.Add("password", password);
+            builder.Add("deviceId", deviceId);
+            return await MakeRequestAsync<LoginResponse>(builder, false, true);
+        }
+
+        public async Task<FavoritesVpnVM> GetFavoritesAsync() {
+            RequestBuilder builder = CreateRequestBuilder(Method.GET, $"v1/users/favorites");
+            return await MakeRequestAsync<FavoritesVpnVM>(builder, true, true);
+        }
 
         public async Task<RenewTokenResponse> RenewToken(string userId, string deviceId, string token) {
             RequestBuilder builder = CreateRequestBuilder(Method.POST, "v1/auth/refresh-token");

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using System.Windows.Controls;
 using System.Collections.ObjectModel;
 using AlvaNex.Models;
-using AlvaNex.Resources.Localization;
+using Localization = AlvaNex.Resources.Localization.Localization;
 using System.Threading.Tasks;
 
 namespace AlvaNex.Class {

@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using AlvaNex.Globals;
+using static AlvaNex.Class.Globals;
 using System.Text.RegularExpressions;
 
 namespace AlvaNex.Class {

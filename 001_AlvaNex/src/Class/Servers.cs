@@ -3,7 +3,7 @@
 using AlvaNex.Class.NordVpn;
 using AlvaNex.Models;
 using AlvaNex.Models.Nord.ClientApi;
-using AlvaNex.Resources.Localization;
+using Localization = AlvaNex.Resources.Localization.Localization;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -13,11 +13,9 @@ using System.Windows.Media.Imaging;
 using AlvaNex.Pages;
 using AlvaNex.UserControls;
 using AlvaNex.Windows;
-using AlvaNex.Windows.Views;
 using Microsoft.WindowsAPICodePack.Dialogs;
 using Newtonsoft.Json;
 using PdfSharp.Drawing;
-using VpnManager;
 
 namespace AlvaNex.Class
 {

@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using Dalvavio.Core.Pipes;
 using AlvaNex.UserControls;
 using Newtonsoft.Json;
-using VpnManager;
 
 namespace AlvaNex.Class
 {
@@ -61,7 +60,7 @@ namespace AlvaNex.Class
 		{
 			Log.Debug($"VpnConnector.SetKillSwitch({internetKill})");
 
-			var command = internetKill ? VpnCommands.KILL_SWITCH_ON : VpnCommands.KILL_SWITCH_OFF;
+			var command = internetKill ? VpnCommands.KILLSWITCH_ON : VpnCommands.KILLSWITCH_OFF;
 			Command(command);
 		}
 

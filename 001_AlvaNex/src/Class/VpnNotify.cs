@@ -1,5 +1,4 @@
 using System;
-using VpnManager;
 
 namespace AlvaNex.Class
 {

@@ -1,6 +1,5 @@
 using AlvaNex.Class;
 using AlvaNex.Class.NordVpn;
-using AlvaNex.Globals;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
 

@@ -99,6 +99,16 @@ namespace AlvaNex.Windows
 			}
 		}
 
+		/// <summary>
+		/// MainTB exists once the template is applied; its buttons then run the handlers below.
+		/// </summary>
+		public override void OnApplyTemplate()
+		{
+			base.OnApplyTemplate();
+			MainTB.Minimize += BMinimizeClick;
+			MainTB.Close += BCloseClick;
+		}
+
 		private void BMinimizeClick(object sender, RoutedEventArgs e)
 		{
 			base.WindowState = WindowState.Minimized;

@@ -7,7 +7,7 @@ using System.Windows.Controls;
 using AlvaNex.Class;
 using AlvaNex.Class.NordVpn;
 using AlvaNex.Pages.Main;
-using AlvaNex.Resources;
+using Localization = AlvaNex.Resources.Localization;
 using AlvaNex.Windows;
 using Log = AlvaNex.Class.Log;
 

@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using AlvaNex.Class;
-using AlvaNex.Resources.Localization;
+using Localization = AlvaNex.Resources.Localization.Localization;
 using AlvaNex.UserControls;
 using AlvaNex.UserControls.Dialogs;
 using AlvaNex.Windows;

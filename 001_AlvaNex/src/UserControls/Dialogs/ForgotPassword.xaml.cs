@@ -1,6 +1,6 @@
 using AlvaNex.Class;
 using AlvaNex.Models.JalreVioApi;
-using AlvaNex.Resources.Localization;
+using Localization = AlvaNex.Resources.Localization.Localization;
 using System;
 using System.Windows;
 using System.Windows.Controls;

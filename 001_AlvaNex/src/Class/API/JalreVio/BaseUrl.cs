@@ -1,4 +1,4 @@
-using AlvaNex.Globals;
+using static AlvaNex.Class.Globals;
 
 namespace AlvaNex.Class.API.JalreVio
 {

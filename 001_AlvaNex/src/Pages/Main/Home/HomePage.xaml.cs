@@ -3,7 +3,7 @@ using AlvaNex.Class;
 using AlvaNex.Models;
 using AlvaNex.Pages.Main.Locations;
 using AlvaNex.Properties;
-using AlvaNex.Resources.Localization;
+using Localization = AlvaNex.Resources.Localization.Localization;
 using AlvaNex.UserControls;
 using AlvaNex.Windows;
 using Microsoft.Win32;
