@@ -12,12 +12,14 @@ namespace AlvaNex.UserControls
         #region Fields
 
         /// <summary>
-        /// Set by the owning window; invoked by the close button.
+        /// Set by the owning window; invoked by the close button. A window that sets none (the
+        /// test window) is closed by the button itself.
         /// </summary>
         public RoutedEventHandler Close;
 
         /// <summary>
-        /// Set by the owning window; invoked by the minimize button.
+        /// Set by the owning window; invoked by the minimize button, which otherwise minimizes
+        /// the window itself.
         /// </summary>
         public RoutedEventHandler Minimize;
 
@@ -49,12 +51,18 @@ namespace AlvaNex.UserControls
 
         private void OnMinimizeClick(object sender, RoutedEventArgs e)
         {
-            Minimize?.Invoke(this, e);
+            if (Minimize != null)
+                Minimize(this, e);
+            else
+                Window.GetWindow(this).WindowState = WindowState.Minimized;
         }
 
         private void OnCloseClick(object sender, RoutedEventArgs e)
         {
-            Close?.Invoke(this, e);
+            if (Close != null)
+                Close(this, e);
+            else
+                Window.GetWindow(this).Close();
         }
 
         /// <summary>

@@ -56,13 +56,6 @@ namespace AlvaNex.Pages.Main
 			InitializeComponent();
 		}
 
-		public override void OnApplyTemplate()
-		{
-			base.OnApplyTemplate();
-			MainTB.Minimize += (_s, _e) => WindowState = WindowState.Minimized;
-			MainTB.Close += (_s, _e) => Close();
-		}
-
 		public async void SetPage(MainPages page)
 		{
 			switch (page)
