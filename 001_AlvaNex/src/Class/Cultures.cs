@@ -39,14 +39,14 @@ namespace AlvaNex.Class
 		}
 
 		/// <summary>
-		/// The culture after code in GetAvailableLanguages; null after the last or for an unknown
-		/// code.
+		/// The culture after code in GetAvailableLanguages: the first for null (no culture yet),
+		/// null after the last or for an unknown code.
 		/// </summary>
 		public static string GetNextCulture(string code)
 		{
 			var codes = GetAvailableLanguages().Select(_language => _language.Code).ToList();
 			int index = codes.IndexOf(code);
-			return (index < 0 || index + 1 == codes.Count) ? null : codes[index + 1];
+			return ((index < 0 && code != null) || index + 1 == codes.Count) ? null : codes[index + 1];
 		}
 
 		private static LanguageItem Item(CultureInfo culture)
