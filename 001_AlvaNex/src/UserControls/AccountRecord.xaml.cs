@@ -10,7 +10,7 @@ namespace AlvaNex.UserControls
     public partial class AccountRecord : UserControl
     {
         private string data;
-        public string Title { get; set; }
+        public string Title { get => (string)TitleL.Content; set => TitleL.Content = value; }
         public string Data
         {
             get => data;
