@@ -207,12 +207,12 @@ namespace AlvaNex.Class
                 return;
             }
 
-            // A closed current window cannot be shown, so quit is requested; execution still
-            // continues to Open below.
+            // A closed current window cannot be shown, so quit is requested instead of Open.
             if (Globals.State.CurrentWindow.IsClosed)
             {
                 Log.Debug("Active window closed! Open canceled. Quiting...");
                 Commands.Quit();
+                return;
             }
 
             Log.Debug("Opening...");

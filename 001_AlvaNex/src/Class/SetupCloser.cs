@@ -11,7 +11,7 @@ namespace AlvaNex.Class
         [DllImport("User32")]
         public static extern IntPtr FindWindowEx(IntPtr hWndParent, IntPtr hWndChildAfter, string lpszClass, string lpszWindow);
 
-        public const int BM_CLICK = 0xF0F5;
+        public const int BM_CLICK = 0x00F5;
 
         public static void Close()
         {
@@ -23,7 +23,7 @@ namespace AlvaNex.Class
             // If no setup window is found, h is zero and the search runs over top-level windows.
             cl = FindWindowEx(h, IntPtr.Zero, "Button", "&Close");
 
-            NativeMethods.PostMessage(cl, 0, IntPtr.Zero, IntPtr.Zero);
+            NativeMethods.PostMessage(cl, BM_CLICK, IntPtr.Zero, IntPtr.Zero);
         }
     }
 }

@@ -142,9 +142,9 @@ namespace AlvaNex.Class
 				var all = All ? " all" : "";
 				Log.Debug("Restart application with locale" + all + " " + next);
 				(Application.Current as App).PrepareToRestart();
-				// Rebuilds the Init argument shape, e.g. "test C:/Temp/Screenshots all fr" or
-				// "test C:/Temp/Screenshots de fr".
-				var args = "test " + Path + all + " " + next;
+				// Rebuilds the Init argument shape, e.g. "test "C:/Temp/Screenshots" all fr" or
+				// "test "C:/Temp/Screenshots" de fr"; the quotes keep a path with spaces whole.
+				var args = "test \"" + Path + "\"" + all + " " + next;
 				Process.Start(Application.ResourceAssembly.Location, args);
 			}
 			else

@@ -20,6 +20,7 @@ namespace AlvaNex.Class.Converters
 			if (!(values[0] is System.Windows.Controls.TextBlock textBlock))
 				return "";
 
+			textBlock.Inlines.Clear();
 			string template = values[1] as string;
 			if (template == null)
 				return "";
@@ -55,9 +56,8 @@ namespace AlvaNex.Class.Converters
 
 			foreach (var line in stringsList)
 			{
-				// An empty piece would throw here; SplitList never inserts empty heads or tails,
-				// so only an empty template leads to this.
-				if (line[0] != '<')
+				// Only an empty template, or one whose values are all empty, gives an empty piece.
+				if (line.Length == 0 || line[0] != '<')
 				{
 					textBlock.Inlines.Add(line);
 				}
@@ -136,7 +136,7 @@ namespace AlvaNex.Class.Converters
 			for (Match match = rgx.Match(template); match.Success; match = match.NextMatch())
 			{
 				int index = int.Parse(match.Groups[1].Value);
-				string escapedText = (index + 1) >= values.Count ? "" : values[index + 1].ToString();
+				string escapedText = index > values.Count ? "" : values[index - 1]?.ToString();
 				template = template.Replace(match.Value, escapedText ?? "");
 			}
 			return template;

@@ -25,9 +25,17 @@ namespace Dalvavio.Core.Pipes
 
 		protected void PipeConnected(IAsyncResult ar)
 		{
-			// EndWaitForConnection throws if the wait failed or the stream was closed, and then
-			// neither Connected nor the reader runs.
-			serverPipeStream.EndWaitForConnection(ar);
+			// EndWaitForConnection throws if the wait failed or the stream was closed; this
+			// callback runs on the thread pool, so the wait just ends and neither Connected nor
+			// the reader runs.
+			try
+			{
+				serverPipeStream.EndWaitForConnection(ar);
+			}
+			catch
+			{
+				return;
+			}
 			this.Connected?.Invoke(this, new EventArgs());
 			asyncReaderStart(this);
 		}
