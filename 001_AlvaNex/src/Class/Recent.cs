@@ -42,9 +42,8 @@ namespace AlvaNex.Class
         {
             try
             {
-                // A missing or unreadable file yields an empty list; a file holding JSON null
-                // yields a null list.
-                return JsonConvert.DeserializeObject<Dictionary<string, DateTime>>(CacheFile.Read(Params()));
+                // A missing, unreadable or empty file, or one holding JSON null, yields an empty list.
+                return JsonConvert.DeserializeObject<Dictionary<string, DateTime>>(CacheFile.Read(Params())) ?? new Dictionary<string, DateTime>();
             }
             catch
             {

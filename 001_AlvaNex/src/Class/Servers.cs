@@ -363,17 +363,17 @@ namespace AlvaNex.Class
             }
             else
             {
-                Application.Current.Dispatcher.Invoke(async () =>
+                // Fetched off the UI thread and waited for, so a failure reaches the caller.
+                UserServerBundle? bundle = Task.Run(() => NordVpn.ClientApi.Instance.GetServerBundleRecommendationsAsync()).Result;
+                Application.Current.Dispatcher.Invoke(() =>
                 {
-                    UserServerBundle? bundle = await NordVpn.ClientApi.Instance.GetServerBundleRecommendationsAsync();
-
                     if (bundle is object)
                     {
                         // Only the first technology's addresses count as recommended.
                         IEnumerable<string?>? listHosts = bundle.Technologies?.FirstOrDefault()?.Ips?.Select(_ip => _ip.Address);
                         foreach (IpInfoModel server in AllServers)
                         {
-                            server.Recommended = listHosts!.Contains(server.ip);
+                            server.Recommended = listHosts?.Contains(server.ip) == true;
                         }
                     }
                     else

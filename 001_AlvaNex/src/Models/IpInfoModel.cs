@@ -243,7 +243,7 @@ namespace AlvaNex.Models
 
         internal async Task PingUpdate()
         {
-            Ping _ping = new Ping();
+            using Ping _ping = new Ping();
             // The timeout is 1000 ms. When a reply does not succeed, RoundtripTime is 0, and
             // PingBrush shows 0 with the transparent error brush.
             PingReply reply = await _ping.SendPingAsync(ip, 1000);
@@ -294,22 +294,27 @@ namespace AlvaNex.Models
                 if (city != insights.city)
                 {
                     city = insights.city;
-                    // Clears the cached title so it is rebuilt with the new city.
+                    // Clears the cached title and city so they are rebuilt with the new city.
                     title = null;
+                    locCity = null;
                     OnPropertyChanged("Title");
                     OnPropertyChanged("CountryRegion");
                 }
                 if (country != insights.country)
                 {
                     country = insights.country;
+                    locCountry = null;
                     OnPropertyChanged("Country");
                     OnPropertyChanged("CountryRegion");
                 }
                 if (country_code != insights.country_code)
                 {
                     country_code = insights.country_code;
-                    // Drops the frozen brush so the next read builds one for the new flag.
+                    // Drops the frozen brush and the country name so the next read builds them
+                    // for the new code.
                     flagBrush = null;
+                    locCountry = null;
+                    OnPropertyChanged("CountryRegion");
                     OnPropertyChanged("FlagImage");
                     OnPropertyChanged("FlagBrush");
                 }

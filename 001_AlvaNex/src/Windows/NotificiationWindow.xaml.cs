@@ -22,6 +22,8 @@ namespace AlvaNex.Windows
 		{
 			InitializeComponent();
 			suppressMain = true;
+			// The base constructor shows the window after Init, so it opens off-screen.
+			base.Top = -1000.0;
 			base.Loaded += delegate
 			{
 				TitleBar titleBar = MainTB;
@@ -38,8 +40,8 @@ namespace AlvaNex.Windows
 			MainTB.Height = 33.0;
 			MainTB.FontSize = 16.0;
 			MessageTB.Text = message;
-			// Shown off-screen first so the window gets its measured size without appearing at a
-			// default spot.
+			// Kept off-screen, as Init placed it, so the window gets its measured size without
+			// appearing at a default spot.
 			base.Top = -1000.0;
 			Show();
 			System.Drawing.Rectangle workingArea = System.Windows.Forms.Screen.PrimaryScreen.WorkingArea;
@@ -64,7 +66,8 @@ namespace AlvaNex.Windows
 
 		private void OnTimeout(object sender, EventArgs args)
 		{
-			// Fades out over 500 ms, then closes the window.
+			// Fires once: fades out over 500 ms, then closes the window.
+			((DispatcherTimer)sender).Stop();
 			DoubleAnimation doubleAnimation = new DoubleAnimation(1.0, 0.0, new Duration(new TimeSpan(0, 0, 0, 0, 500)));
 			doubleAnimation.Completed += delegate
 			{
