@@ -97,8 +97,9 @@ namespace AlvaNex.Class {
                             // The process may have exited or be inaccessible between the query and
                             // the kill; those cases are ignored.
                             try {
-                                var process = Process.GetProcessById((int)p.Id);
-                                process.Kill();
+                                using (var process = Process.GetProcessById((int)p.Id)) {
+                                    process.Kill();
+                                }
                             } catch {
                                 //process was not running
                             }
@@ -131,9 +132,8 @@ namespace AlvaNex.Class {
         private void SaveIcon(string name, BitmapSource icon) {
             try {
                 var path = GetIconPath(name);
-                // OpenOrCreate does not truncate, so a smaller PNG written over a larger one
-                // leaves old bytes at the end.
-                using (var fileStream = new FileStream(path, FileMode.OpenOrCreate)) {
+                // Create truncates, so a smaller PNG written over a larger one leaves no old bytes.
+                using (var fileStream = new FileStream(path, FileMode.Create)) {
                     PngBitmapEncoder encoder = new PngBitmapEncoder();
                     encoder.Frames.Add(BitmapFrame.Create(icon));
                     encoder.Save(fileStream);

@@ -43,7 +43,7 @@ namespace AlvaNex.Class
 							if ((from _app in list where _app.Path == _process.Path select _app).Count() > 0 || AppKillList.Instance.Contains(_process.Path))
 								continue;
 
-							Icon ico = Icon.ExtractAssociatedIcon(_process.Path);
+							using Icon ico = Icon.ExtractAssociatedIcon(_process.Path);
 							var bitmap = ico.ToBitmap();
 							// The first svchost.exe seen records the shared icon and removes
 							// listed apps with that icon; later svchost entries are skipped.

@@ -71,11 +71,12 @@ namespace AlvaNex.UserControls.Dialogs
         }
 
         /// <summary>
-        /// Enter in the editor runs the same path as the button.
+        /// Enter in the editor runs the same path as the button, and not while it is disabled.
         /// </summary>
         private void OnSubmit(object sender, KeyEventArgs e)
         {
-            OnSubmit(sender, new RoutedEventArgs());
+            if (ConfirmB.IsEnabled)
+                OnSubmit(sender, new RoutedEventArgs());
         }
 
         /// <summary>

@@ -669,7 +669,7 @@ namespace AlvaNex.Pages.Main.Home
 
         /// <summary>
         /// Writes or removes the per-user Run entry under the assembly name; errors are swallowed,
-        /// including removing a value that does not exist.
+        /// and removing a value that does not exist is not one.
         /// </summary>
         private void StartAppAutomatically(bool autoStart)
         {
@@ -683,7 +683,7 @@ namespace AlvaNex.Pages.Main.Home
                 }
                 else
                 {
-                    rk.DeleteValue(assembly.GetName().Name);
+                    rk.DeleteValue(assembly.GetName().Name, false);
                 }
                 rk.Close();
             }
