@@ -159,12 +159,12 @@ namespace AlvaNex.Class
 		{
 			Log.Debug("VpnConnector.CreateClient()");
 			clientPipe = new ClientPipe(".", PipeName, (p) => p.StartStringReaderAsync());
-			clientPipe.DataReceived += OnVpnNoifyReceived;
+			clientPipe.DataReceived += OnVpnNotifyReceived;
 			clientPipe.PipeClosed += (sndr, args) => Log.Debug("Pipe closed");
 			clientPipe.Connect();
 		}
 
-		void OnVpnNoifyReceived(object sender, PipeEventArgs args)
+		void OnVpnNotifyReceived(object sender, PipeEventArgs args)
 		{
 			try
 			{

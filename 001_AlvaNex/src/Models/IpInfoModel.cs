@@ -239,7 +239,7 @@ namespace AlvaNex.Models
         /// Static fields are initialized before instance fields, so every instance shares the one
         /// APIClass.
         /// </summary>
-        readonly APIClass api = aPIClass;
+        readonly APIClass api = sharedApi;
 
         internal async Task PingUpdate()
         {
@@ -260,7 +260,7 @@ namespace AlvaNex.Models
 
         #endregion
 
-        static readonly APIClass aPIClass = new APIClass();
+        static readonly APIClass sharedApi = new APIClass();
 
         #region Static Ping Helpers
 

@@ -51,11 +51,11 @@ namespace AlvaNex.Windows
 			Point point = transformFromDevice.Transform(new Point(workingArea.Right, workingArea.Bottom));
 			// Leaves a 16-unit margin from the right and bottom of the working area.
 			base.Left = point.X - base.ActualWidth - 16.0;
-			double y = point.Y;
-			double num = point.Y - base.ActualHeight - 16.0;
+			double startTop = point.Y;
+			double endTop = point.Y - base.ActualHeight - 16.0;
 			await Task.Delay(10);
 			// Slides up over 500 ms from the bottom edge to its final position.
-			BeginAnimation(Window.TopProperty, new DoubleAnimation(y, num, new Duration(new TimeSpan(0, 0, 0, 0, 500))));
+			BeginAnimation(Window.TopProperty, new DoubleAnimation(startTop, endTop, new Duration(new TimeSpan(0, 0, 0, 0, 500))));
 			if (Globals.State.Shutdown)
 			{
 				Timeout = 1000;

@@ -29,9 +29,9 @@ namespace AlvaNex.Pages.Start
     public partial class Loading : UserControl
     {
         /// <summary>
-        /// Main window instance
+        /// The start window that hosts this page
         /// </summary>
-        private readonly StartWindow homeWindow;
+        private readonly StartWindow startWindow;
         private readonly Auth auth;
         private readonly APIClass api = new APIClass();
 
@@ -41,7 +41,7 @@ namespace AlvaNex.Pages.Start
         /// <param name="window"></param>
         public Loading(StartWindow window, object parameters = null)
         {
-            homeWindow = window;
+            startWindow = window;
             InitializeComponent();
             // Any parameter that is not an Auth leaves this null, which selects the saved-session
             // path.
@@ -69,7 +69,7 @@ namespace AlvaNex.Pages.Start
             // without signing in.
             if (Globals.State.TestMode)
             {
-                homeWindow.Screenshot("Start.Loading", new PdfParams { Orientation = PdfOrientation.LANDSCAPE });
+                startWindow.Screenshot("Start.Loading", new PdfParams { Orientation = PdfOrientation.LANDSCAPE });
                 await Servers.InitAsync();
 
                 ShowErrorBox(Localization.Localization.error_service_not_found);
@@ -85,7 +85,7 @@ namespace AlvaNex.Pages.Start
                 await Helper.SleepAsync(1);
                 Test.VisualSnapshot(ErrorBox, "Start.Loading.Error.Internet", new PdfParams { NewPage = false, Row = 8 });
 
-                homeWindow.Hide();
+                startWindow.Hide();
                 MainWindow.Instance.Select();
                 return;
             }
@@ -164,7 +164,7 @@ namespace AlvaNex.Pages.Start
                     SetProgress(100);
                     // The short pause lets 100% show before the window closes.
                     await Task.Run(() => Thread.Sleep(750));
-                    homeWindow.Close();
+                    startWindow.Close();
                     MainWindow.Instance.Select();
                     break;
 
@@ -188,7 +188,7 @@ namespace AlvaNex.Pages.Start
         {
             // The start window may be hidden or minimized, so it is brought up before the box is
             // shown.
-            homeWindow.Show();
+            startWindow.Show();
             Commands.OpenApp.Execute(null, null);
             ErrorBox.Show(message);
         }
@@ -218,13 +218,13 @@ namespace AlvaNex.Pages.Start
             {
                 Globals.State.LogoutMode = false;
                 LoginPage.Instance.Message = message;
-                homeWindow.ShowPage(StartWindow.Pages.LOGIN);
+                startWindow.ShowPage(StartWindow.Pages.LOGIN);
             }
 
             // otherwise display Welcome screen
             else
             {
-                homeWindow.ShowPage(StartWindow.Pages.LAUNCH);
+                startWindow.ShowPage(StartWindow.Pages.LAUNCH);
             }
         }
 
