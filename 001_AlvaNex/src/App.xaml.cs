@@ -36,9 +36,9 @@ namespace AlvaNex
 			if (!result)
 			{
 				Log.Debug("Another copy is found in memory. Send message to copy.");
-				// 65535 is HWND_BROADCAST, so every top-level window gets the show request; flag 2
-				// skips hung windows and each waits at most 50 ms.
-				NativeMethods.SendMessageTimeout((IntPtr)65535, NativeMethods.WM_JALREVIO_SHOWME, IntPtr.Zero, IntPtr.Zero, 2, 50, out var _);
+				// Every top-level window gets the show request; hung windows are skipped and each
+				// waits at most 50 ms.
+				NativeMethods.SendMessageTimeout((IntPtr)NativeMethods.HWND_BROADCAST, NativeMethods.WM_JALREVIO_SHOWME, IntPtr.Zero, IntPtr.Zero, NativeMethods.SMTO_ABORTIFHUNG, 50, out var _);
 				Log.Debug("Environment.Exit(0)");
 				Environment.Exit(0);
 				Log.Debug("After Environment.Exit(0)");

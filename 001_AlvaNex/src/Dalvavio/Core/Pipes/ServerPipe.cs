@@ -16,9 +16,9 @@ namespace Dalvavio.Core.Pipes
 		{
 			this.asyncReaderStart = asyncReaderStart;
 			PipeName = pipeName;
-			// -1 lets the system create as many instances as it allows, and message mode keeps
-			// each write as one unit for the reader.
-			serverPipeStream = new NamedPipeServerStream(pipeName, PipeDirection.InOut, -1, PipeTransmissionMode.Message, PipeOptions.Asynchronous);
+			// The system may create as many instances as it allows, and message mode keeps each
+			// write as one unit for the reader.
+			serverPipeStream = new NamedPipeServerStream(pipeName, PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances, PipeTransmissionMode.Message, PipeOptions.Asynchronous);
 			pipeStream = serverPipeStream;
 			serverPipeStream.BeginWaitForConnection(PipeConnected, null);
 		}
