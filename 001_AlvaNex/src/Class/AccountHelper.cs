@@ -41,7 +41,7 @@ namespace AlvaNex.Class
       {
         // StackFrame(1) is the caller, CheckAuthAsync or UpdateAccountInfoAsync, so the log names
         // the real entry point; NoInlining keeps that frame intact.
-        string _name = new System.Diagnostics.StackFrame(1).GetMethod().Name;
+        string _name = new StackFrame(1).GetMethod().Name;
         Log.Error("AccountHelper." + _name + ": error: " + JalreVioApi.Instance.LastMessage);
         return false;
       }

@@ -163,8 +163,7 @@ namespace AlvaNex.Class {
         }
 
         private string GetIconPath(string name) {
-            var path = AppDataPath.Get(AppDataPath.APPKILLPATH + name + ".png");
-            return path;
+            return AppDataPath.Get(AppDataPath.APPKILLPATH + name + ".png");
         }
 
         private CacheParams Params(string content = "") {

@@ -55,7 +55,7 @@ namespace AlvaNex.Class
             Globals.State.Shutdown = true;
 
             // A missing or non-QuitModifiers parameter falls back to DEFAULT.
-            var _modifier = (QuitModifiers)(e.Parameter as QuitModifiers? ?? QuitModifiers.DEFAULT);
+            var _modifier = e.Parameter as QuitModifiers? ?? QuitModifiers.DEFAULT;
 
             if (Test.Restart(_modifier))
                 return;

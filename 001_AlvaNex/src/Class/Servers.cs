@@ -32,7 +32,7 @@ namespace AlvaNex.Class
 
 
         public static IpInfoModel? SelfIp { get; private set; } = null;
-        public System.Collections.ObjectModel.ObservableCollection<IpInfoModel> AllServers { get; } = new System.Collections.ObjectModel.ObservableCollection<IpInfoModel>();
+        public ObservableCollection<IpInfoModel> AllServers { get; } = new ObservableCollection<IpInfoModel>();
         /// <summary>
         /// Visibility of the favorites
         /// </summary>

@@ -132,7 +132,7 @@ namespace AlvaNex.Class
 			if (!All)
 			{
 				if (Languages.Count > 0)
-					next = Languages.Aggregate((_prev, _next) => _prev += " " + _next);
+					next = Languages.Aggregate((_prev, _next) => _prev + " " + _next);
 			}
 			else
 				next = Cultures.GetNextCulture(CultureCode);

@@ -184,7 +184,7 @@ namespace AlvaNex.Class
         /// </summary>
         public static void Create()
         {
-            var temp = Instance;
+            _ = Instance;
         }
     }
 }

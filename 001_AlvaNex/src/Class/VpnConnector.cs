@@ -230,7 +230,7 @@ namespace AlvaNex.Class
 		{
 			try
 			{
-				VpnConnector c = VpnConnector.Instance;
+				_ = Instance;
 				return true;
 			}
 			catch (Exception e)

@@ -152,9 +152,9 @@ namespace AlvaNex.Models
         /// These brushes are read once, when the type is first used, so the application resources
         /// must already be loaded by then.
         /// </summary>
-        static readonly Brush fastBrush = Application.Current.Resources["PingFastBrush"] as System.Windows.Media.SolidColorBrush;
-        static readonly Brush averageBrush = Application.Current.Resources["PingAverageBrush"] as System.Windows.Media.SolidColorBrush;
-        static readonly Brush slowBrush = Application.Current.Resources["PingSlowBrush"] as System.Windows.Media.SolidColorBrush;
+        static readonly Brush fastBrush = Application.Current.Resources["PingFastBrush"] as SolidColorBrush;
+        static readonly Brush averageBrush = Application.Current.Resources["PingAverageBrush"] as SolidColorBrush;
+        static readonly Brush slowBrush = Application.Current.Resources["PingSlowBrush"] as SolidColorBrush;
         public Brush PingBrush => (ping <= 0) ? errorBrush : ((ping < 100) ? fastBrush : ((ping < 300) ? averageBrush : slowBrush));
 
         static readonly ImageSource iconFavorite = Application.Current.FindResource("IconFavorite") as ImageSource;
@@ -216,17 +216,7 @@ namespace AlvaNex.Models
         DateTime? lastUsed;
         public DateTime? LastUsed
         {
-            get
-            {
-                try
-                {
-                    return lastUsed;
-                }
-                catch
-                {
-                    return null;
-                }
-            }
+            get => lastUsed;
             set => lastUsed = value;
         }
 

@@ -46,7 +46,7 @@ namespace AlvaNex.Windows
             // Restarts in test mode after Path, All and Languages are set; Languages is only
             // assigned when Selected is checked, so with All it keeps whatever value Test already
             // held.
-            Test.Restart(AlvaNex.Class.QuitModifiers.RESTART);
+            Test.Restart(QuitModifiers.RESTART);
         }
 
         private List<string> GetSelectedLanguages()

@@ -85,7 +85,7 @@ namespace AlvaNex.Pages.Start
             // Only the e-mail is trimmed; the password is sent exactly as typed.
             String email = EmailTE.Text.Trim();
             StartWindow self = Window.GetWindow(this) as StartWindow;
-            self.ShowPage(StartWindow.Pages.LOADING, new Pages.Start.Auth()
+            self.ShowPage(StartWindow.Pages.LOADING, new Auth()
             {
                 Login = email,
                 Password = PasswordTE.Text,

@@ -346,7 +346,7 @@ namespace AlvaNex.Pages.Main.Home
 
             // Any explicit status starts a fresh connect attempt, so the retry budget is
             // effectively unlimited until the caller narrows it.
-            if (!(status == VpnStatus.DONOTCHANGE))
+            if (status != VpnStatus.DONOTCHANGE)
             {
                 retryCounter = Int32.MaxValue;
                 VpnPowerButton.Connecting = true;
