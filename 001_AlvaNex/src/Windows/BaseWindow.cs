@@ -36,15 +36,15 @@ namespace AlvaNex.Windows
 		{
 			TextOptions.SetTextFormattingMode(this, TextFormattingMode.Display);
 			Init();
-			base.FlowDirection = Settings.General.LanguageFlowDirection;
+			FlowDirection = Settings.General.LanguageFlowDirection;
 			if (!suppressMain)
 			{
 				// Only main windows hook messages; EnsureHandle creates the native window early so
 				// hidden windows still receive the broadcasts.
 				InitWndProc();
-				base.CommandBindings.Add(Commands.QuitBinding);
-				base.CommandBindings.Add(Commands.OpenAppBinding);
-				base.CommandBindings.Add(Commands.LogoutBinding);
+				CommandBindings.Add(Commands.QuitBinding);
+				CommandBindings.Add(Commands.OpenAppBinding);
+				CommandBindings.Add(Commands.LogoutBinding);
 			}
 			Select();
 		}
@@ -52,9 +52,9 @@ namespace AlvaNex.Windows
 		public override void OnApplyTemplate()
 		{
 			base.OnApplyTemplate();
-			Dialog = (base.Template.FindName("Dialog", this) as Grid);
-			Shadow = (base.Template.FindName("Shadow", this) as Grid);
-			MainTB = (base.Template.FindName("MainTB", this) as TitleBar);
+			Dialog = Template.FindName("Dialog", this) as Grid;
+			Shadow = Template.FindName("Shadow", this) as Grid;
+			MainTB = Template.FindName("MainTB", this) as TitleBar;
 		}
 
 		protected virtual void Init()
@@ -76,7 +76,7 @@ namespace AlvaNex.Windows
 			if (!suppressMain && !forceClose && !Globals.State.Shutdown)
 			{
 				Hide();
-				base.ShowInTaskbar = false;
+				ShowInTaskbar = false;
 				e.Cancel = true;
 			}
 		}
@@ -84,7 +84,7 @@ namespace AlvaNex.Windows
 		protected override void OnActivated(EventArgs e)
 		{
 			base.OnActivated(e);
-			base.ShowInTaskbar = !suppressMain;
+			ShowInTaskbar = !suppressMain;
 			Globals.State.Minimized = false;
 			if (!suppressMain)
 			{
@@ -96,12 +96,12 @@ namespace AlvaNex.Windows
 		{
 			if (suppressMain)
 			{
-				base.ShowInTaskbar = false;
+				ShowInTaskbar = false;
 				Open();
 				return;
 			}
 			Globals.State.CurrentWindow = this;
-			base.ShowInTaskbar = true;
+			ShowInTaskbar = true;
 			if (Globals.State.Minimized)
 			{
 				Hide();
@@ -119,12 +119,12 @@ namespace AlvaNex.Windows
 			{
 				Globals.State.CurrentWindow = this;
 			}
-			base.WindowState = WindowState.Normal;
-			base.ShowInTaskbar = !suppressMain;
+			WindowState = WindowState.Normal;
+			ShowInTaskbar = !suppressMain;
 			Show();
 			// Toggling Topmost brings the window to the front without leaving it always on top.
-			base.Topmost = true;
-			base.Topmost = false;
+			Topmost = true;
+			Topmost = false;
 		}
 
 		protected void InitWndProc()

@@ -23,14 +23,13 @@ namespace AlvaNex.Windows
 			InitializeComponent();
 			suppressMain = true;
 			// The base constructor shows the window after Init, so it opens off-screen.
-			base.Top = -1000.0;
-			base.Loaded += delegate
+			Top = -1000.0;
+			Loaded += delegate
 			{
-				TitleBar titleBar = MainTB;
-				titleBar.Close = (RoutedEventHandler)Delegate.Combine(titleBar.Close, (RoutedEventHandler)delegate
+				MainTB.Close += delegate
 				{
 					Close();
-				});
+				};
 			};
 		}
 
@@ -42,7 +41,7 @@ namespace AlvaNex.Windows
 			MessageTB.Text = message;
 			// Kept off-screen, as Init placed it, so the window gets its measured size without
 			// appearing at a default spot.
-			base.Top = -1000.0;
+			Top = -1000.0;
 			Show();
 			System.Drawing.Rectangle workingArea = System.Windows.Forms.Screen.PrimaryScreen.WorkingArea;
 			// WorkingArea is in device pixels; the transform gives WPF units, e.g. 1920×1040 at
@@ -50,9 +49,9 @@ namespace AlvaNex.Windows
 			Matrix transformFromDevice = PresentationSource.FromVisual(this).CompositionTarget.TransformFromDevice;
 			Point point = transformFromDevice.Transform(new Point(workingArea.Right, workingArea.Bottom));
 			// Leaves a 16-unit margin from the right and bottom of the working area.
-			base.Left = point.X - base.ActualWidth - 16.0;
+			Left = point.X - ActualWidth - 16.0;
 			double startTop = point.Y;
-			double endTop = point.Y - base.ActualHeight - 16.0;
+			double endTop = point.Y - ActualHeight - 16.0;
 			await Task.Delay(10);
 			// Slides up over 500 ms from the bottom edge to its final position.
 			BeginAnimation(Window.TopProperty, new DoubleAnimation(startTop, endTop, new Duration(new TimeSpan(0, 0, 0, 0, 500))));
@@ -61,7 +60,7 @@ namespace AlvaNex.Windows
 				Timeout = 1000;
 			}
 			// This constructor starts the timer immediately.
-			DispatcherTimer timer = new DispatcherTimer(new TimeSpan(0, 0, 0, 0, Timeout), DispatcherPriority.Normal, OnTimeout, base.Dispatcher);
+			new DispatcherTimer(new TimeSpan(0, 0, 0, 0, Timeout), DispatcherPriority.Normal, OnTimeout, Dispatcher);
 		}
 
 		private void OnTimeout(object sender, EventArgs args)

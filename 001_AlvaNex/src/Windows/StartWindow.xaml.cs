@@ -61,7 +61,7 @@ namespace AlvaNex.Windows
 		{
 			// The culture is set before InitializeComponent so localized resources load in that
 			// language.
-			System.Threading.Thread.CurrentThread.CurrentUICulture = ((Globals.State.TestMode && Test.Run) ? Test.Culture : Settings.General.LanguageCulture);
+			Thread.CurrentThread.CurrentUICulture = (Globals.State.TestMode && Test.Run) ? Test.Culture : Settings.General.LanguageCulture;
 			InitializeComponent();
 			TrayIcon.Create();
 			AppKillList.Init();
@@ -111,8 +111,8 @@ namespace AlvaNex.Windows
 
 		private void BMinimizeClick(object sender, RoutedEventArgs e)
 		{
-			base.WindowState = WindowState.Minimized;
-			base.ShowInTaskbar = true;
+			WindowState = WindowState.Minimized;
+			ShowInTaskbar = true;
 		}
 
 		private void BCloseClick(object sender, RoutedEventArgs e)
@@ -143,7 +143,7 @@ namespace AlvaNex.Windows
 				page = Pages.ONBOARDING;
 			}
 			// Hidden rather than Collapsed keeps the row height, so the page area does not shift.
-			Agree.Visibility = ((page == Pages.LAUNCH || page == Pages.LOGIN) ? Visibility.Visible : Visibility.Hidden);
+			Agree.Visibility = (page == Pages.LAUNCH || page == Pages.LOGIN) ? Visibility.Visible : Visibility.Hidden;
 			// DEFAULT matches no case and leaves the current page in place.
 			switch (page)
 			{
@@ -164,7 +164,7 @@ namespace AlvaNex.Windows
 			}
 		}
 
-		private void SetFrame(System.Windows.Controls.UserControl page)
+		private void SetFrame(UserControl page)
 		{
 			FrameContent.Children.Clear();
 			FrameContent.Children.Add(page);
