@@ -20,7 +20,7 @@ namespace QuaroBex
 
         public HBService()
         {
-            Log.Debug($"HBService()");
+            Log.Debug("HBService()");
 
             InitializeComponent();
             {
@@ -32,7 +32,7 @@ namespace QuaroBex
 
         protected override void OnStart(string[] args)
         {
-            Log.Debug($"HBService.OnStart()");
+            Log.Debug("HBService.OnStart()");
             CreateServer();
 
             vpn = VpnManager.Instance;
@@ -59,14 +59,14 @@ namespace QuaroBex
             }
             catch (Exception ex)
             {
-                Log.Error($"{ex.Message}");
+                Log.Error(ex.Message);
             }
 
         }
 
         protected override void OnShutdown()
         {
-            Log.Debug($"HBService.OnShutdown()");
+            Log.Debug("HBService.OnShutdown()");
             stopping = true;
             base.OnShutdown();
         }
@@ -114,7 +114,7 @@ namespace QuaroBex
 
         private void CreateServer()
         {
-            Log.Debug($"HBService.CreateServer()");
+            Log.Debug("HBService.CreateServer()");
 
             serverPipe = new ServerPipe(PipeName, p => p.StartStringReaderAsync());
             serverPipe.DataReceived += (_, args) => OnCommandReceive(args.String);
@@ -128,7 +128,7 @@ namespace QuaroBex
 
         private void OnPipeClosed(object sender, EventArgs e)
         {
-            Log.Debug($"Pipe closed");
+            Log.Debug("Pipe closed");
 
             if (!stopping)
             {
@@ -199,7 +199,7 @@ namespace QuaroBex
                                 Log.Level = level;
                             }
 
-                            Log.Debug($"Logging enabled");
+                            Log.Debug("Logging enabled");
                             break;
                         }
 

@@ -43,7 +43,7 @@ namespace AlvaNex.Class {
         }
 
         public async Task<FavoritesVpnVM> GetFavoritesAsync() {
-            RequestBuilder builder = CreateRequestBuilder(Method.GET, $"v1/users/favorites");
+            RequestBuilder builder = CreateRequestBuilder(Method.GET, "v1/users/favorites");
             return await MakeRequestAsync<FavoritesVpnVM>(builder, true, true);
         }
 
@@ -61,24 +61,24 @@ namespace AlvaNex.Class {
         }
 
         public async Task<NordTokenResponse> GetTokenNordAsync(string token) {
-            RequestBuilder builder = CreateRequestBuilder(Method.GET, $"v2/users/getTokenNord");
+            RequestBuilder builder = CreateRequestBuilder(Method.GET, "v2/users/getTokenNord");
             builder.Add("token", token);
             return await MakeRequestAsync<NordTokenResponse>(builder, true, true);
         }
 
         public async Task<MeResponse> MeAsync() {
-            RequestBuilder builder = CreateRequestBuilder(Method.GET, $"v1/users/me");
+            RequestBuilder builder = CreateRequestBuilder(Method.GET, "v1/users/me");
             return await MakeRequestAsync<MeResponse>(builder, true, true);
         }
 
         public async Task<ResponseBody> LogoutAsync(string deviceId) {
-            RequestBuilder builder = CreateRequestBuilder(Method.POST, $"v1/auth/logout");
+            RequestBuilder builder = CreateRequestBuilder(Method.POST, "v1/auth/logout");
             builder.Add("deviceId", deviceId);
             return await MakeRequestAsync<ResponseBody>(builder, true, true);
         }
 
         public async Task<ForgotPasswordResponse> ForgotPassword(string email) {
-            RequestBuilder builder = CreateRequestBuilder(Method.POST, $"v1/auth/forgotPassword");
+            RequestBuilder builder = CreateRequestBuilder(Method.POST, "v1/auth/forgotPassword");
             builder.Add("email", email);
             return await MakeRequestAsync<ForgotPasswordResponse>(builder, true, true);
         }

@@ -72,19 +72,19 @@ namespace AlvaNex.Class
 
 		public void Disconnect()
 		{
-			Log.Debug($"VpnConnector.Disconnect()");
+			Log.Debug("VpnConnector.Disconnect()");
 			Command(VpnCommands.DISCONNECT);
 		}
 
 		public void AppClosed()
 		{
-			Log.Debug($"VpnConnector.AppClosed()");
+			Log.Debug("VpnConnector.AppClosed()");
 			Command(VpnCommands.APP_CLOSE);
 		}
 
 		public void SetupClose()
 		{
-			Log.Debug($"VpnConnector.SetupClose()");
+			Log.Debug("VpnConnector.SetupClose()");
 			Command(VpnCommands.SETUP_CLOSE);
 		}
 
