@@ -57,20 +57,20 @@ namespace AlvaNex.Class {
         public void Add(AppKill app) {
             // Apps are keyed by name. A known name with a new path replaces the path and icon,
             // while the same path changes nothing and nothing is saved.
-            var apps = List.Where(_app => _app.Name == app.Name).FirstOrDefault();
+            var existing = List.Where(_app => _app.Name == app.Name).FirstOrDefault();
 
             var change = false;
 
-            if (apps == null) {
+            if (existing == null) {
                 change = true;
 
                 List.Add(app);
             } else {
-                if (apps.Path != app.Path) {
+                if (existing.Path != app.Path) {
                     change = true;
 
-                    apps.Path = app.Path;
-                    apps.Icon = app.Icon;
+                    existing.Path = app.Path;
+                    existing.Icon = app.Icon;
                 }
             }
 

@@ -169,8 +169,8 @@ namespace AlvaNex.Class {
                         if( locations) {
                             // One row per country, taken from the first server of that country in
                             // list order; null entries are skipped as in the loop above.
-                            var ocg = allServers.Where(_server => _server != null).GroupBy(_server => _server.Country).Select(_server => _server.First());
-                            foreach (var _server in ocg) {
+                            var countryServers = allServers.Where(_server => _server != null).GroupBy(_server => _server.Country).Select(_server => _server.First());
+                            foreach (var _server in countryServers) {
                                 this.locations.Add(new ServerLocation() { Group = GroupType.LOCATIONS, Server = _server, Title = _server.LocCountry });
                             }
                         }

@@ -21,10 +21,10 @@ namespace AlvaNex.Class
 		public static void InitAppList(ref ObservableCollection<AppKill> list)
 		{
 			string query = "SELECT * FROM Win32_Process";
-			using (ManagementObjectSearcher Searcher = new ManagementObjectSearcher(query))
-			using (ManagementObjectCollection Collection = Searcher.Get())
+			using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(query))
+			using (ManagementObjectCollection collection = searcher.Get())
 			{
-				var process = Collection.Cast<ManagementObject>().Select(x => new
+				var processes = collection.Cast<ManagementObject>().Select(x => new
 				{
 					Id = (uint)x["ProcessId"],
 					Name = (string)x["Name"],
@@ -32,7 +32,7 @@ namespace AlvaNex.Class
 				});
 
 				Bitmap svchost = null;
-				foreach (var _process in process)
+				foreach (var _process in processes)
 				{
 					try
 					{
