@@ -184,7 +184,7 @@ namespace AlvaNex.Class
                 {
                     Log.Debug("Restart application");
                     ((App)Application.Current).PrepareToRestart();
-                    System.Diagnostics.Process.Start(Application.ResourceAssembly.Location);
+                    Process.Start(Application.ResourceAssembly.Location);
                 }
 
                 Log.Debug("Environment.Exit(0)");
@@ -195,7 +195,7 @@ namespace AlvaNex.Class
         private static void OpenAppExecute(object sender, ExecutedRoutedEventArgs e)
         {
             Log.Debug("OpenAppExecute()");
-            if (Globals.State.Shutdown == true)
+            if (Globals.State.Shutdown)
             {
                 Log.Debug("Shutdown state! Open canceled");
                 return;
