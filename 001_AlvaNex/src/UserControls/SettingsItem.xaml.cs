@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -64,6 +65,17 @@ namespace AlvaNex.UserControls
             {
                 if (VisualTreeHelper.GetChild(this, i) is UIElement element)
                     element.IsEnabled = IsEnabled;
+            }
+        }
+
+        /// <summary>
+        /// Gives every settings row of the panel the page's hint popup.
+        /// </summary>
+        public static void SetHintBox(Panel rows, HintBox hintBox)
+        {
+            foreach (SettingsItem _item in rows.Children.OfType<SettingsItem>())
+            {
+                _item.HintBox = hintBox;
             }
         }
 

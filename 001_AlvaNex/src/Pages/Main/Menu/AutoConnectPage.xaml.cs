@@ -18,10 +18,7 @@ namespace AlvaNex.Pages.Main.Menu
         public AutoConnectPage()
         {
             InitializeComponent();
-            foreach (SettingsItem _item in RowsSP.Children.OfType<SettingsItem>())
-            {
-                _item.HintBox = HintHB;
-            }
+            SettingsItem.SetHintBox(RowsSP, HintHB);
 
             EnabledCB.IsChecked = Settings.AutoConnect.Enabled;
         }

@@ -1,4 +1,3 @@
-using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using AlvaNex.Class;
@@ -17,10 +16,7 @@ namespace AlvaNex.Pages.Main.Menu
         public PrivacyPage()
         {
             InitializeComponent();
-            foreach (SettingsItem _item in RowsSP.Children.OfType<SettingsItem>())
-            {
-                _item.HintBox = HintHB;
-            }
+            SettingsItem.SetHintBox(RowsSP, HintHB);
 
             InternetKillCB.IsChecked = Settings.Privacy.InternetKill;
             AppKillCB.IsChecked = Settings.Privacy.AppKill;

@@ -1,4 +1,3 @@
-using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using AlvaNex.Class;
@@ -17,10 +16,7 @@ namespace AlvaNex.Pages.Main.Menu
         public SettingsPage()
         {
             InitializeComponent();
-            foreach (SettingsItem _item in RowsSP.Children.OfType<SettingsItem>())
-            {
-                _item.HintBox = HintHB;
-            }
+            SettingsItem.SetHintBox(RowsSP, HintHB);
 
             LaunchCB.IsChecked = Settings.General.LaunchOnStartup;
             MinimizedCB.IsChecked = Settings.General.Minimized;
