@@ -204,7 +204,8 @@ namespace AlvaNex.Class
 
             try
             {
-                UpdateRecommendedThread(false);
+                // On a worker, so the UI thread is not held while the recommendation is fetched.
+                await Task.Run(() => UpdateRecommendedThread(false));
                 if (Globals.State.TestMode)
                 {
                     UpdateFavoritesThread();
